@@ -108,12 +108,13 @@ namespace ModManagement.Sprite
         }
 
         /// <summary>
-        /// Completion reaches callers only through the parameterless OnAnimationComplete, not the
-        /// string callback of the explicit interface member.
+        /// Completion reaches callers through the parameterless OnAnimationComplete and through the
+        /// string callback of the explicit interface member, which is given the current clip's name.
         /// </summary>
         private void HandleAnimationComplete()
         {
             OnAnimationComplete?.Invoke();
+            _onAnimationComplete?.Invoke(Current);
         }
 
         private void HandleTrigger(string trigger)
@@ -142,7 +143,7 @@ namespace ModManagement.Sprite
 
         /// <summary>
         /// Stores a callback separate from the public OnAnimationComplete. Assigning through the
-        /// interface leaves the public property unchanged.
+        /// interface leaves the public property unchanged; both are called on completion.
         /// </summary>
         Action<string> ISpriteBehavior.OnAnimationComplete
         {
