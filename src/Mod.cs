@@ -48,14 +48,19 @@ namespace ModManagement
 
         public bool HasTexture(string name)
         {
-            return File.Exists(Path.Combine(_directoryPath, name + ".png"));
+            return File.Exists(TexturePath(name));
+        }
+
+        private string TexturePath(string name)
+        {
+            return Path.Combine(_directoryPath, name + ".png");
         }
 
         public Texture2D LoadTexture(string name)
         {
             if (!_textures.TryGetValue(name, out var texture))
             {
-                texture = Utilities.LoadTexture(File.ReadAllBytes(Path.Combine(_directoryPath, name + ".png")), _textureSettings);
+                texture = Utilities.LoadTexture(File.ReadAllBytes(TexturePath(name)), _textureSettings);
                 _textures.Add(name, texture);
             }
 

@@ -29,14 +29,14 @@ namespace Halak
         public float ToSingle(float defaultValue) => Get(defaultValue);
         public int ToInt32(int defaultValue) => Get(defaultValue);
 
-        private T Get<T>(T defaultValue) => _node is System.Text.Json.Nodes.JsonValue v && v.TryGetValue(out T value) ? value : defaultValue;
+        private T Get<T>(T defaultValue) => _node is JsonValue v && v.TryGetValue(out T value) ? value : defaultValue;
 
         public string Serialize(int indent)
         {
             return _node == null ? "null" : _node.ToJsonString(new JsonSerializerOptions { WriteIndented = indent > 0, IndentSize = System.Math.Max(indent, 1) });
         }
 
-        public static implicit operator JValue(string value) => value == null ? Null : new JValue(System.Text.Json.Nodes.JsonValue.Create(value));
+        public static implicit operator JValue(string value) => value == null ? Null : new JValue(JsonValue.Create(value));
 
         public static bool operator ==(JValue a, JValue b) => JsonNode.DeepEquals(a._node, b._node);
         public static bool operator !=(JValue a, JValue b) => !(a == b);
