@@ -22,7 +22,9 @@ namespace ModManagement.Tests
                     { "name": "walk", "playMode": "LOOP", "rate": 2, "frames": [
                         { "uv": [0, 64, 32, 64] }, { "rate": 2, "uv": [32, 64, 32, 64], "trigger": "step" }] },
                     { "name": "jump", "playMode": "land", "rate": 4, "frames": [{ "uv": [0, 128, 32, 64] }] },
-                    { "name": "land", "playMode": "STOP", "rate": 4, "frames": [{ "uv": [32, 128, 32, 64], "trigger": "landed" }] }
+                    { "name": "land", "playMode": "STOP", "rate": 4, "frames": [{ "uv": [32, 128, 32, 64], "trigger": "landed" }] },
+                    { "name": "spin", "playMode": "spin", "rate": 4, "frames": [{ "uv": [0, 128, 32, 64], "trigger": "turn" }] },
+                    { "name": "hop", "playMode": "fly", "rate": 4, "frames": [{ "uv": [0, 128, 32, 64] }] }
                 ] }] }
             """;
 
@@ -145,6 +147,18 @@ namespace ModManagement.Tests
             Assert.False(sprite.IsPlaying);
             FrameLoop.Step(0.25f);
             Assert.Equal(new[] { "complete", "complete jump", "trigger landed", "complete", "complete jump" }, events);
+
+            // A clip naming itself starts over, and one naming no clip halts like STOP.
+            events.Clear();
+            sprite.PlayAnimation("spin");
+            FrameLoop.Step(0.25f);
+            Assert.Equal(new[] { "trigger turn", "complete", "complete spin", "trigger turn" }, events);
+            events.Clear();
+            sprite.PlayAnimation("hop");
+            FrameLoop.Step(0.25f);
+            FrameLoop.Step(0.25f);
+            Assert.False(sprite.IsPlaying);
+            Assert.Equal(new[] { "complete", "complete hop" }, events);
 
             // Stop holds the frame, and PlayAnimation() resumes it.
             sprite.PlayAnimation("walk");

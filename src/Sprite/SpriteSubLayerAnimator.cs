@@ -104,11 +104,18 @@ namespace ModManagement.Sprite
             if (_currentFrame >= _currentAnimation.frames.Length)
             {
                 // LOOP wraps to frame 0. STOP signals and halts on the last frame shown. Any other
-                // value, case-sensitive, is played as the name of the next clip.
+                // value, case-sensitive, signals and is played as the name of the next clip: the
+                // clip's own name starts it over, and a name no clip has halts like STOP.
                 switch (_currentAnimation.playMode)
                 {
                     default:
                         SignalComplete();
+                        if (_currentAnimation.playMode == _currentAnimation.name)
+                        {
+                            _currentFrame = 0;
+                            break;
+                        }
+                        Stop();
                         Play(_currentAnimation.playMode);
                         return;
 
