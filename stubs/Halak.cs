@@ -36,8 +36,6 @@ namespace Halak
             return _node == null ? "null" : _node.ToJsonString(new JsonSerializerOptions { WriteIndented = indent > 0, IndentSize = System.Math.Max(indent, 1) });
         }
 
-        public static implicit operator JValue(string value) => value == null ? Null : new JValue(JsonValue.Create(value));
-
         public static bool operator ==(JValue a, JValue b) => JsonNode.DeepEquals(a._node, b._node);
         public static bool operator !=(JValue a, JValue b) => !(a == b);
         public override bool Equals(object obj) => obj is JValue other && this == other;

@@ -47,7 +47,7 @@ namespace ModManagement.Sprite
 
             var layersNode = jsonObject["layers"];
             var layers = new SpriteLayer[]{};
-            if (layersNode == (JValue)(string)null)
+            if (layersNode == JValue.Null)
             {
                 MyErrorLogMethod("is missing its layers node");
             }
