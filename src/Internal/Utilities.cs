@@ -1,5 +1,4 @@
 using UnityEngine;
-using ModManagement.Sprite;
 
 namespace ModManagement.Internal
 {

@@ -145,8 +145,8 @@ namespace ModManagement.Sprite
                             // Rect y counts from the bottom. A 256 px tall texture with uv (0, 64,
                             // 32, 64) gives Rect(0, 192, 32, 64), the top 64 rows. The pivot is
                             // bottom-centre.
-                            var sprite2 = UnityEngine.Sprite.Create(texture, new Rect(frame.uv.x, texture.height - frame.uv.y, frame.uv.z, frame.uv.w), new Vector2(0.5f, 0f), pixelsPerUnit);
-                            mod.AddSprite(sprite2, layer.GenerateMeshName(sprite.name, anim.name, subLayerIndex, j));
+                            var frameSprite = UnityEngine.Sprite.Create(texture, new Rect(frame.uv.x, texture.height - frame.uv.y, frame.uv.z, frame.uv.w), new Vector2(0.5f, 0f), pixelsPerUnit);
+                            mod.AddSprite(frameSprite, layer.GenerateMeshName(sprite.name, anim.name, subLayerIndex, j));
                         }
                     }
                 }
@@ -161,8 +161,7 @@ namespace ModManagement.Sprite
             float spriteWidth = texture != null ? texture.width : 0;
             float spriteHeight = texture != null ? texture.height : 0;
 
-            UnityEngine.Sprite convertedSprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, spriteWidth, spriteHeight), new Vector2(0.5f, 0.5f), pixelsPerUnit);
-            return convertedSprite;
+            return UnityEngine.Sprite.Create(texture, new Rect(0, 0, spriteWidth, spriteHeight), new Vector2(0.5f, 0.5f), pixelsPerUnit);
         }
     }
 }

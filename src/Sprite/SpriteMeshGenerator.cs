@@ -12,7 +12,7 @@ namespace ModManagement.Sprite
         /// Builds one quad per pixel rect (x, y, width, height), with y measured from the texture
         /// top. The job runs to completion before any mesh is built.
         /// </summary>
-        public static Mesh[] Generate(Unity.Mathematics.int4[] input, int2 textureSize, float pixelsPerUnit)
+        public static Mesh[] Generate(int4[] input, int2 textureSize, float pixelsPerUnit)
         {
             var job = new SpriteMeshGeneratorJob()
             {
