@@ -153,23 +153,23 @@ namespace ModManagement.Sprite
 
         public Action OnAnimationComplete { get; set; }
 
-        public bool HasAnimation(string n)
+        public bool HasAnimation(string name)
         {
-            return _animators.Any(x => x.Has(n));
+            return _animators.Any(x => x.Has(name));
         }
 
         /// <summary>
-        /// Animators without clip n keep their current clip, and one already on n does not restart.
-        /// _currentClip records n even if no animator has it.
+        /// Animators without the named clip keep their current clip, and one already on it does not
+        /// restart. _currentClip records the name even if no animator has it.
         /// </summary>
-        public void PlayAnimation(string n)
+        public void PlayAnimation(string name)
         {
             foreach (var animator in _animators)
             {
-                animator.Play(n);
+                animator.Play(name);
             }
 
-            _currentClip = n;
+            _currentClip = name;
         }
 
         /// <summary>
@@ -209,36 +209,36 @@ namespace ModManagement.Sprite
             if (!_gameObjectsWithMaterial.ContainsKey(materialName))
             {
                 // Returns the shared empty array, never null.
-                return _missingTag;
+                return _noGameObjects;
             }
 
             // Returns a copy, so callers cannot change the stored list.
             return _gameObjectsWithMaterial[materialName].ToArray();
         }
 
-        private void AddTaggedGameObject(GameObject obj, string t)
+        private void AddTaggedGameObject(GameObject obj, string tag)
         {
-            t = t.ToLower();
-            if (!_taggedGameObjects.ContainsKey(t))
+            tag = tag.ToLower();
+            if (!_taggedGameObjects.ContainsKey(tag))
             {
-                _taggedGameObjects.Add(t, new List<GameObject>());
+                _taggedGameObjects.Add(tag, new List<GameObject>());
             }
 
-            _taggedGameObjects[t].Add(obj);
+            _taggedGameObjects[tag].Add(obj);
         }
 
-        public GameObject[] GetTaggedGameObjects(string t)
+        public GameObject[] GetTaggedGameObjects(string tag)
         {
-            t = t.ToLower();
-            if (!_taggedGameObjects.ContainsKey(t))
+            tag = tag.ToLower();
+            if (!_taggedGameObjects.ContainsKey(tag))
             {
-                return _missingTag;
+                return _noGameObjects;
             }
 
-            return _taggedGameObjects[t].ToArray();
+            return _taggedGameObjects[tag].ToArray();
         }
 
-        static GameObject[] _missingTag = new GameObject[0];
+        static GameObject[] _noGameObjects = new GameObject[0];
         public bool IsPlaying => _animators.Any(x => x.IsPlaying);
 
         public bool IsFlipped
