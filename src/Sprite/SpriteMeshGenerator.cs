@@ -94,13 +94,13 @@ namespace ModManagement.Sprite
 
                     // The quad is centred on x with its bottom on the origin. 32 x 64 px at 16
                     // pixels per unit spans x -1 to 1 and y 0 to 4.
-                    var meshWidthPixel = uv.z / pixelsPerUnit / 2f;
-                    var meshHeightPixel = uv.w / pixelsPerUnit;
+                    var meshHalfWidth = uv.z / pixelsPerUnit / 2f;
+                    var meshHeight = uv.w / pixelsPerUnit;
                     
-                    var v1 = new float3(-meshWidthPixel, 0, 0);
-                    var v2 = new float3(-meshWidthPixel, meshHeightPixel, 0);
-                    var v3 = new float3(meshWidthPixel, meshHeightPixel, 0);
-                    var v4 = new float3(meshWidthPixel, 0, 0);
+                    var v1 = new float3(-meshHalfWidth, 0, 0);
+                    var v2 = new float3(-meshHalfWidth, meshHeight, 0);
+                    var v3 = new float3(meshHalfWidth, meshHeight, 0);
+                    var v4 = new float3(meshHalfWidth, 0, 0);
 
                     // Set the Z UV to depth using the vertex height
                     var max = 1; // Make this higher to increase depth in the z axis
